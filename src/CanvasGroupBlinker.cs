@@ -16,7 +16,7 @@ public class CanvasGroupBlinker : MonoBehaviour
 
     void Update()
     {
-        a += Time.deltaTime;
+        a += Time.deltaTime * speed;
         float t = (Mathf.Sin(a) + 1) / 2;
         canvasGroup.alpha = Mathf.Lerp(minOpacity, maxOpacity, t);
     }

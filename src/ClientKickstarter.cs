@@ -37,6 +37,22 @@ public class ClientKickstarter : MonoBehaviour
 
     void Start()
     {
+        if (start_on_dummy)
+        {
+            StartCoroutine(startTest());
+            return;
+        }
+        string url = Application.absoluteURL;
+        GameData.id = GetQueryParam(url, "id");
+        GameData.ownerId = GetQueryParam(url, "ownerId");
+        GameData.joinerId = GetQueryParam(url, "joinerId");
+        GameData.address = GetQueryParam(url, "address");
+        GameData.user_id = GetQueryParam(url, "user_id");
+        GameData.pubkey = GetQueryParam(url, "pubkey");
+        GameData.wager = int.Parse(GetQueryParam(url, "wager"));
+        GameData.isDev = GetQueryParam(url, "isDev") == "true";
+        StartCoroutine(CoroutineUpdateGameData());
+        StartCoroutine(CoroutineKickstarterWatcher());
     }
 
     private void Update()
@@ -74,7 +90,7 @@ public class ClientKickstarter : MonoBehaviour
         loadingScreen.SetActive(true);
         txtLoadingStatus.text = "Connecting...";
         reconnectAttempts = 0;
-        while (reconnectAttempts < MAX_RECONNECT_ATTEMPTS)
+        while (reconnectAttempts < MAX_RECONNECT_ATTEMPTS && !NetworkClient.isConnected)
         { 
             WWW www = new WWW($"{Constants.MATCHMAKER_URL}getGamePort?address={GameData.address}&gameName={Constants.GAME_NAME}&isDev={(GameData.isDev ? "true" : "false")}");
             yield return www;

@@ -42,9 +42,8 @@ public class Pipe : NetworkBehaviour
     [ClientRpc]
     void RpcSetup(float _startedX, float spaceBetween)
     {
-        // Runs on clients too, so host-mode servers shift the children once here and once in
-        // Setup.
-        SetInnerSpace(spaceBetween);
+        // Runs on a host's own client too, where Setup already shifted the children.
+        if (!isServer) SetInnerSpace(spaceBetween);
     }
 
     void SetInnerSpace(float space)
