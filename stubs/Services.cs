@@ -46,10 +46,11 @@ namespace Stubs
                 "/api/get_bet_by_address.php" => data["bets"][query["address"] ?? ""] is JsonNode bet ? (200, bet.ToJsonString()) : (404, "unknown bet"),
                 "/validator/finalize" => Finalize("prod", context.Request),
                 "/validatordev/finalize" => Finalize("dev", context.Request),
+                "/blank.png" => (200, null),
                 _ => (404, "not found"),
             };
-            var body = path == "/blank.png" ? File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "blank.png")) : Encoding.UTF8.GetBytes(text);
-            context.Response.StatusCode = path == "/blank.png" ? 200 : status;
+            var body = text == null ? File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "blank.png")) : Encoding.UTF8.GetBytes(text);
+            context.Response.StatusCode = status;
             context.Response.OutputStream.Write(body);
             context.Response.Close();
         }
