@@ -102,8 +102,8 @@ public class ClientKickstarter : MonoBehaviour
                 NetworkManager.singleton.StartClient();
 
                 // Start both requests
-                UnityWebRequest ownerDataReq = UnityWebRequest.Get(Constants.API_URL + "get_user_by_id.php?id=" + GameData.ownerId);
-                UnityWebRequest joinerDataReq = UnityWebRequest.Get(Constants.API_URL + "get_user_by_id.php?id=" + GameData.joinerId);
+                using UnityWebRequest ownerDataReq = UnityWebRequest.Get(Constants.API_URL + "get_user_by_id.php?id=" + GameData.ownerId);
+                using UnityWebRequest joinerDataReq = UnityWebRequest.Get(Constants.API_URL + "get_user_by_id.php?id=" + GameData.joinerId);
 
                 yield return ownerDataReq.SendWebRequest();
                 yield return joinerDataReq.SendWebRequest();
@@ -192,7 +192,7 @@ public class ClientKickstarter : MonoBehaviour
 
     private IEnumerator LoadProfileImage(string url, Image imageComponent)
     {
-        UnityWebRequest imageRequest = UnityWebRequestTexture.GetTexture(url);
+        using UnityWebRequest imageRequest = UnityWebRequestTexture.GetTexture(url);
         yield return imageRequest.SendWebRequest();
 
         if (imageRequest.result == UnityWebRequest.Result.Success)

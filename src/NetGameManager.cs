@@ -9,6 +9,7 @@ public class NetGameManager : NetworkBehaviour
 {
     public Action OnGameEnded;
     public const int WAITING_TIME = 120;
+    const int FINALIZE_ATTEMPTS = 3;
     public static NetGameManager instance;
 
     [SyncVar]
@@ -62,7 +63,7 @@ public class NetGameManager : NetworkBehaviour
                     waitingTimer -= Time.deltaTime;
                     SetStatusText("Waiting for another player...\nRemaining time: " + waitingTimer.ToString("F0") + " seconds");
                 }
-                else
+                else if (!gameOver)
                 {
                     SetStatusText("Opponent abandoned the game");
                     // The lone remaining player wins once the wait runs out.
@@ -72,7 +73,7 @@ public class NetGameManager : NetworkBehaviour
         }
         else
         {
-            if(players.Length == 1)
+            if(players.Length == 1 && !gameOver)
             {
                 // After the countdown, losing a player ends the match; during the countdown it
                 // just drops back to waiting.
@@ -135,7 +136,7 @@ public class NetGameManager : NetworkBehaviour
         // Setting playerSpawned lets LevelsManager start spawning pipes.
         playerSpawned = true;
         yield return new WaitForSeconds(1);
-        SetStatusText("");
+        if (!gameOver) SetStatusText("");
     }
 
     public void GameOver(PlayerController player)
@@ -206,13 +207,24 @@ public class NetGameManager : NetworkBehaviour
         Debug.Log("Finalizing game on " + url);
         WWW w = new WWW(url);
         yield return w;
-        // Clients are told processing finished only on a successful request; the server quits
-        // either way.
+        // A failed request is sent again, FINALIZE_ATTEMPTS times in all. Clients are told
+        // processing finished only on a successful request; the server quits either way.
+        for (var attempt = 1; w.error != null && attempt < FINALIZE_ATTEMPTS; attempt++)
+        {
+            Debug.LogError("Finalizing failed: " + w.error + ", retrying in 3 seconds...");
+            yield return new WaitForSeconds(3);
+            w = new WWW(url);
+            yield return w;
+        }
         if (w.error == null)
         {
             RpcProcessed();
+            Debug.Log("Processed game, quitting in 10 seconds...");
         }
-        Debug.Log("Processed game, quitting in 10 seconds...");
+        else
+        {
+            Debug.LogError("Finalizing failed: " + w.error + ", quitting in 10 seconds...");
+        }
         // Delay gives clients time to receive the result RPCs before the server exits.
         yield return new WaitForSeconds(10);
         Application.Quit();

@@ -50,6 +50,7 @@ public class PlayerController : NetworkBehaviour
         if (isServer)
         {
             // Directly update and trigger RPC on the server
+            playerTypeString = type.ToString();
             setPlayerType(type);
             RpcSetPlayerType(type);
         }

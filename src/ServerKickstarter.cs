@@ -21,7 +21,7 @@ public class ServerKickstarter : MonoBehaviour
 
     IEnumerator CoroutineStartServer()
     {
-        UnityWebRequest betReq = UnityWebRequest.Get(Constants.API_URL + "get_bet_by_address.php?address=" + GameData.address);
+        using UnityWebRequest betReq = UnityWebRequest.Get(Constants.API_URL + "get_bet_by_address.php?address=" + GameData.address);
         yield return betReq.SendWebRequest();
 
         if (betReq.result != UnityWebRequest.Result.Success)

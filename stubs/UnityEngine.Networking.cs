@@ -26,7 +26,7 @@ namespace UnityEngine
 
 namespace UnityEngine.Networking
 {
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         public enum Result { InProgress, Success, ConnectionError, ProtocolError }
 
@@ -54,6 +54,9 @@ namespace UnityEngine.Networking
             }
             return new YieldInstruction();
         }
+
+        // The response is already released; a disposed request keeps no download.
+        public void Dispose() => downloadHandler = null;
     }
 
     public class DownloadHandler

@@ -148,8 +148,8 @@ public class GameTests
         opponent = Scene.Join();
         FramesUntil(() => NetGameManager.instance.playerSpawned);
         NetworkServer.Destroy(opponent.gameObject);
-        Run(0.1f);
-        Assert.Equal("Opponent left the game", Status);
+        Run(1.1f);
+        Assert.Equal("Player 1 wins!", Status);
         Assert.Equal("You Won", NetGameManager.instance.gameOverScreen.winnerTxt.text);
     }
 
@@ -160,7 +160,7 @@ public class GameTests
         Run(119);
         Assert.False(NetGameManager.instance.gameOver);
         Run(2);
-        Assert.Equal("Opponent abandoned the game", Status);
+        Assert.Equal("Player 1 wins!", Status);
         Assert.Equal("You Won", NetGameManager.instance.gameOverScreen.winnerTxt.text);
     }
 
@@ -256,15 +256,19 @@ public class GameTests
     }
 
     [Fact]
-    public void RefusedSettlementLeavesTheLeaveButtonHidden()
+    public void RefusedSettlementIsTriedThreeTimesLeavesTheLeaveButtonHiddenAndQuits()
     {
         Play(Url.Replace("isDev=true", "isDev=false"), "false");
         GameData.betData.wager = 1;
+        int requests = Stubs.Services.finalized.Count;
         FramesUntil(() => NetGameManager.instance.gameOver);
-        Run(1);
+        Assert.True(Run(15.5f));
+        Assert.Equal(requests + 3, Stubs.Services.finalized.Count);
         Assert.StartsWith("validator prod: ", Stubs.Services.finalized.Last());
         Assert.EndsWith("-> wager is not the bet's", Stubs.Services.finalized.Last());
         Assert.False(NetGameManager.instance.gameOverScreen.leaveButton.activeSelf);
+        Assert.DoesNotContain("Processed game", output.ToString());
+        Assert.False(Run(1));
     }
 
     [Fact]
