@@ -63,7 +63,7 @@ public class NetGameManager : NetworkBehaviour
                     waitingTimer -= Time.deltaTime;
                     SetStatusText("Waiting for another player...\nRemaining time: " + waitingTimer.ToString("F0") + " seconds");
                 }
-                else if (!gameOver)
+                else
                 {
                     SetStatusText("Opponent abandoned the game");
                     // The lone remaining player wins once the wait runs out.
@@ -73,7 +73,7 @@ public class NetGameManager : NetworkBehaviour
         }
         else
         {
-            if(players.Length == 1 && !gameOver)
+            if(players.Length == 1)
             {
                 // After the countdown, losing a player ends the match; during the countdown it
                 // just drops back to waiting.
@@ -104,7 +104,8 @@ public class NetGameManager : NetworkBehaviour
 
     void SetStatusText(string text)
     {
-        if(!isServer) return;
+        // Once the game is over, the winner's text stays.
+        if(!isServer || gameOver) return;
         statusText.text = text;
         RpcSetStatusText(text);
     }
@@ -136,7 +137,7 @@ public class NetGameManager : NetworkBehaviour
         // Setting playerSpawned lets LevelsManager start spawning pipes.
         playerSpawned = true;
         yield return new WaitForSeconds(1);
-        if (!gameOver) SetStatusText("");
+        SetStatusText("");
     }
 
     public void GameOver(PlayerController player)
