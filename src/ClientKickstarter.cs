@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Mirror.Examples.MultipleMatch;
 using UnityEngine;
 using Mirror;
 using System;

@@ -1,4 +1,3 @@
-using Mirror.Examples.MultipleMatch;
 using UnityEngine;
 using Mirror;
 using System;

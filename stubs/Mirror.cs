@@ -98,9 +98,3 @@ namespace Mirror.SimpleWeb
         public ushort port = 7778;
     }
 }
-
-namespace Mirror.Examples.MultipleMatch
-{
-    // Imported by PlayerController and ClientKickstarter, which use nothing from it.
-    static class Imported { }
-}
