@@ -152,11 +152,11 @@ public class NetGameManager : NetworkBehaviour
         // Guards against a second winner, since fail, leave and timeout can all fire in the same
         // match.
         if (gameOver) return;
-        SetStatusText("Player " + ((int)winner == 0 ? "1" : "2") + " wins!");
+        SetStatusText("Player " + (winner == PlayerType.MASTER ? "1" : "2") + " wins!");
         Debug.Log("Game Over " + winner);
         gameOver = true;
-        // PlayerType 0 maps to the master (bet owner), anything else to the client (joiner).
-        var winnerKey = (int)winner == 0 ? "master" : "client";
+        // The master is the bet owner, anything else the client (joiner).
+        var winnerKey = winner == PlayerType.MASTER ? "master" : "client";
         StartCoroutine(CoroutineGameOver(winnerKey));
         RpcGameOver(winnerKey);
         // Server-side listeners stop pipes and spawning; the RPC does the same on clients.
