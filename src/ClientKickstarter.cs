@@ -157,7 +157,7 @@ public class ClientKickstarter : MonoBehaviour
                 if (reconnectAttempts < MAX_RECONNECT_ATTEMPTS)
                 {
                     txtLoadingStatus.text = $"Reconnecting... Attempt {reconnectAttempts}/{MAX_RECONNECT_ATTEMPTS}";
-                    yield return new WaitForSeconds(3);
+                    yield return new WaitForSeconds(RECONNECT_DELAY);
                 }
             }
         }
