@@ -7,7 +7,7 @@ public class CanvasGroupBlinker : MonoBehaviour
     public float speed = 1f;
 
     private CanvasGroup canvasGroup;
-    private float a;
+    private float phase;
 
     void Awake()
     {
@@ -16,8 +16,8 @@ public class CanvasGroupBlinker : MonoBehaviour
 
     void Update()
     {
-        a += Time.deltaTime * speed;
-        float t = (Mathf.Sin(a) + 1) / 2;
+        phase += Time.deltaTime * speed;
+        float t = (Mathf.Sin(phase) + 1) / 2;
         canvasGroup.alpha = Mathf.Lerp(minOpacity, maxOpacity, t);
     }
 }
