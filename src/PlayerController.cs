@@ -50,7 +50,7 @@ public class PlayerController : NetworkBehaviour
         {
             // Directly update and trigger RPC on the server
             playerTypeString = type.ToString();
-            setPlayerType(type);
+            ApplyPlayerType(type);
             RpcSetPlayerType(type);
         }
         else
@@ -63,18 +63,18 @@ public class PlayerController : NetworkBehaviour
     [ClientRpc]
     void RpcSetPlayerType(PlayerType type)
     {
-        setPlayerType(type);
+        ApplyPlayerType(type);
     }
 
     [Command]
     void CmdSetPlayerType(PlayerType type)
     {
         playerTypeString = type.ToString();
-        setPlayerType(type);
+        ApplyPlayerType(type);
         RpcSetPlayerType(type);
     }
 
-    void setPlayerType(PlayerType type)
+    void ApplyPlayerType(PlayerType type)
     {
         playerType = type;
         if (type == PlayerType.MASTER)
@@ -91,7 +91,7 @@ public class PlayerController : NetworkBehaviour
     void OnPlayerTypeChanged(string oldVal, string newVal)
     {
         playerType = (PlayerType)Enum.Parse(typeof(PlayerType), newVal);
-        setPlayerType(playerType);
+        ApplyPlayerType(playerType);
     }
 
     private void Update()
